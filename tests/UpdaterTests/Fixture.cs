@@ -13,14 +13,13 @@ namespace UpdaterTests
     // A fresh folder with an updater in it, the programs it updates and the archive it updates them from.
     static class Fixture
     {
-        public static string NewFolder(Type updater)
+        public static string NewFolder(params string[] binaries)
         {
             string dir = Path.Combine(Path.GetTempPath(), "updater-test-" + Guid.NewGuid().ToString("N"));
-            string binaries = Path.GetDirectoryName(updater.Assembly.Location);
             Directory.CreateDirectory(dir);
-            foreach (string file in Directory.GetFiles(binaries, updater.Assembly.GetName().Name + ".exe").Concat(Directory.GetFiles(binaries, "WindowsServices.dll")))
+            foreach (string file in binaries)
             {
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(dir, file));
             }
             return dir;
         }

@@ -7,7 +7,7 @@ namespace UpdaterTests
 {
     public class ProgramUpdaterTests : IDisposable
     {
-        private readonly string dir = Fixture.NewFolder(typeof(ProgramUpdater.AppConfig));
+        private readonly string dir = Fixture.NewFolder("ProgramUpdater.exe");
         private Process running;
 
         // The current <name>.exe and, as the running program, a native process named <name>.
