@@ -26,15 +26,15 @@ namespace ProgramUpdater
         {
             string filePath = AppConfig.LogsPath + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
 
-            // Если папки не существует - создаем ее
-            if (!Directory.Exists(AppConfig.LogsPath + "\\Logs"))
-            {
-                Directory.CreateDirectory(AppConfig.LogsPath + "\\Logs");
-            }
-
-            // Пишем данные в файл
             try
             {
+                // Если папки не существует - создаем ее
+                if (!Directory.Exists(AppConfig.LogsPath + "\\Logs"))
+                {
+                    Directory.CreateDirectory(AppConfig.LogsPath + "\\Logs");
+                }
+
+                // Пишем данные в файл
                 if (param == "Error")
                 {
                     string errorFilePath = AppConfig.LogsPath + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";

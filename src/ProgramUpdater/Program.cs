@@ -141,11 +141,15 @@ namespace ProgramUpdater
                                     {
                                         Logger.Error("Ошибка при копировании файлов " + fileInfo.Name + "\n " + exc.Message + "\n" + exc.Source + "\n" + exc.StackTrace);
                                         Console.WriteLine("Ошибка при копировании файлов " + fileInfo.Name + "\n " + exc.Message + "\n" + exc.Source + "\n" + exc.StackTrace);
+                                        error = true;
                                     }
                                 }
                             }
 
-                            Process.Start(Directory.GetCurrentDirectory().ToString() + "\\" + AppConfig.ProgramName + ".exe");
+                            if (!error)
+                            {
+                                Process.Start(Directory.GetCurrentDirectory().ToString() + "\\" + AppConfig.ProgramName + ".exe");
+                            }
                         }
 
                         #endregion

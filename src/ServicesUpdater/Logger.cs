@@ -22,12 +22,12 @@ namespace ServicesUpdater
         private static void Wright(string LogText, string param)
         {
             string pathdott = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
-            if (!Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\Logs"))
-            {
-                Directory.CreateDirectory(Directory.GetCurrentDirectory().ToString() + "\\Logs");
-            }
             try
             {
+                if (!Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\Logs"))
+                {
+                    Directory.CreateDirectory(Directory.GetCurrentDirectory().ToString() + "\\Logs");
+                }
                 if (param == "Error")
                 {
                     string pathdotterror = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";

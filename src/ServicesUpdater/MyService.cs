@@ -47,10 +47,12 @@ namespace ServicesUpdater
                         System.Management.ManagementObject service = new System.Management.ManagementObject("Win32_Service.Name='" + ServiceName.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
                         service.Get();
                         int ServiceProcessId = Convert.ToInt32(service["ProcessId"]);
+                        service.Dispose();
                         Process selProcess = Process.GetProcessById(ServiceProcessId);
                         Logger.Info(string.Format("Id процесса - {0}", selProcess.Id));
                         Console.WriteLine(string.Format("Id процесса - {0}", selProcess.Id));
                         KillProcess(selProcess);
+                        selProcess.Dispose();
                     }
                     else
                     {

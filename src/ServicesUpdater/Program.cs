@@ -119,10 +119,14 @@ namespace ServicesUpdater
                                     {
                                         Logger.Error("Ошибка при копировании файлов " + fileInfo.Name + "\n " + ex.Message + "\n" + ex.Source + "\n" + ex.StackTrace);
                                         Console.WriteLine("Ошибка при копировании файлов " + fileInfo.Name + "\n " + ex.Message + "\n" + ex.Source + "\n" + ex.StackTrace);
+                                        error = true;
                                     }
                                 }
                             }
-                            MyService.Start(AppConfig.ServiceName);
+                            if (!error)
+                            {
+                                MyService.Start(AppConfig.ServiceName);
+                            }
 
                         }
                     }

@@ -35,5 +35,10 @@ namespace System.Management
             Diagnostics.Process process = service == null ? null : service.GetProcess();
             processId = process == null ? 0 : (uint)process.Id;
         }
+
+        // Holds no handle of its own.
+        public void Dispose()
+        {
+        }
     }
 }

@@ -43,6 +43,20 @@ namespace UpdaterTests
         }
 
         [Fact]
+        public void LogsFolderThatCannotBeMadeDoesNotStopTheUpdate()
+        {
+            string release = Fixture.Archive(dir, "Eta", "2.0.0.0"), notAFolder = Path.Combine(dir, "not-a-folder");
+            Prepare("Eta", "1.0.0.0", release);
+            File.WriteAllText(notAFolder, "");
+            Fixture.Config(dir, "ProgramUpdater", "ProgramName", "Eta", "ReleaseUrl", release, "LogsPath", notAFolder);
+
+            Fixture.Run(dir, "ProgramUpdater");
+
+            Assert.Equal("2.0.0.0", File.ReadAllText(Path.Combine(dir, "data.txt")));
+            Assert.NotEqual(0, Fixture.Started(dir, "2.0.0.0"));
+        }
+
+        [Fact]
         public void SameVersionLeavesTheProgramAlone()
         {
             Prepare("Beta", "1.0.0.0", Fixture.Archive(dir, "Beta", "1.0.0.0"));
