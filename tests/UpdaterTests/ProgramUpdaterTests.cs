@@ -11,11 +11,11 @@ namespace UpdaterTests
         private Process running;
 
         // The current <name>.exe and, as the running program, a native process named <name>.
-        private void Prepare(string name, string currentVersion, string releaseUrl)
+        private void Prepare(string name, string currentVersion, string releaseUrl, string logsPath = null)
         {
             Fixture.Compile(Path.Combine(dir, name + ".exe"), currentVersion);
             File.WriteAllText(Path.Combine(dir, name + ".exe.config"), "mine");
-            Fixture.Config(dir, "ProgramUpdater", "ProgramName", name, "ReleaseUrl", releaseUrl, "LogsPath", dir);
+            Fixture.Config(dir, "ProgramUpdater", "ProgramName", name, "ReleaseUrl", releaseUrl, "LogsPath", logsPath ?? dir);
             running = Fixture.StartNative(dir, name);
         }
 
@@ -45,10 +45,9 @@ namespace UpdaterTests
         [Fact]
         public void LogsFolderThatCannotBeMadeDoesNotStopTheUpdate()
         {
-            string release = Fixture.Archive(dir, "Eta", "2.0.0.0"), notAFolder = Path.Combine(dir, "not-a-folder");
-            Prepare("Eta", "1.0.0.0", release);
+            string notAFolder = Path.Combine(dir, "not-a-folder");
             File.WriteAllText(notAFolder, "");
-            Fixture.Config(dir, "ProgramUpdater", "ProgramName", "Eta", "ReleaseUrl", release, "LogsPath", notAFolder);
+            Prepare("Eta", "1.0.0.0", Fixture.Archive(dir, "Eta", "2.0.0.0"), notAFolder);
 
             Fixture.Run(dir, "ProgramUpdater");
 
