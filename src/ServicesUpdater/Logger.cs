@@ -21,7 +21,7 @@ namespace ServicesUpdater
         }
         private static void Wright(string LogText, string param)
         {
-            string pathdott = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
+            string filePath = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
             try
             {
                 if (!Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\Logs"))
@@ -30,13 +30,13 @@ namespace ServicesUpdater
                 }
                 if (param == "Error")
                 {
-                    string pathdotterror = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
-                    using (StreamWriter sw = new StreamWriter(pathdotterror, true, System.Text.Encoding.Default))
+                    string errorFilePath = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
+                    using (StreamWriter sw = new StreamWriter(errorFilePath, true, System.Text.Encoding.Default))
                     {
                         sw.WriteLine(LogText);
                     }
                 }
-                using (StreamWriter sw = new StreamWriter(pathdott, true, System.Text.Encoding.Default))
+                using (StreamWriter sw = new StreamWriter(filePath, true, System.Text.Encoding.Default))
                 {
                     sw.WriteLine(LogText);
                 }

@@ -92,11 +92,11 @@ namespace ServicesUpdater
             }
 
         }
-        private static void KillProcess(Process TomcatProcess)
+        private static void KillProcess(Process serviceProcess)
         {
             try
             {
-                TomcatProcess.Kill();
+                serviceProcess.Kill();
                 Logger.Info("Убиваю процесс службы");
                 Console.WriteLine("Убиваю процесс службы");
             }

@@ -82,18 +82,18 @@ namespace ServicesUpdater
                 {
                     Logger.Info("Проверка текущей версии ПО со скаченной в архиве ");
                     Console.WriteLine("Проверка текущей версии ПО со скаченной в архиве ");
-                    var newBuildTV = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName +"-main\\"+ AppConfig.ServiceName + ".exe");
-                    var curBuildTAA = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\"+ AppConfig.ServiceName + ".exe");
+                    var newBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName +"-main\\"+ AppConfig.ServiceName + ".exe");
+                    var curBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\"+ AppConfig.ServiceName + ".exe");
 
 
 
-                    Logger.Info("Продукт: Текущая версия сборки - " + curBuildTAA.ProductVersion + " / Версия сборки из архива - " + newBuildTV.ProductVersion);
-                    Logger.Info("Файл: Текущая версия сборки - " + curBuildTAA.FileVersion + " / Версия сборки из архива - " + newBuildTV.FileVersion);
-                    Console.WriteLine("Продукт: Текущая версия сборки - " + curBuildTAA.ProductVersion + " / Версия сборки из архива - " + newBuildTV.ProductVersion);
-                    Console.WriteLine("Файл: Текущая версия сборки - " + curBuildTAA.FileVersion + " / Версия сборки из архива - " + newBuildTV.FileVersion);
+                    Logger.Info("Продукт: Текущая версия сборки - " + curBuildVersionInfo.ProductVersion + " / Версия сборки из архива - " + newBuildVersionInfo.ProductVersion);
+                    Logger.Info("Файл: Текущая версия сборки - " + curBuildVersionInfo.FileVersion + " / Версия сборки из архива - " + newBuildVersionInfo.FileVersion);
+                    Console.WriteLine("Продукт: Текущая версия сборки - " + curBuildVersionInfo.ProductVersion + " / Версия сборки из архива - " + newBuildVersionInfo.ProductVersion);
+                    Console.WriteLine("Файл: Текущая версия сборки - " + curBuildVersionInfo.FileVersion + " / Версия сборки из архива - " + newBuildVersionInfo.FileVersion);
 
-                    if (curBuildTAA.FileVersion != newBuildTV.FileVersion 
-                        || curBuildTAA.ProductVersion != newBuildTV.ProductVersion)
+                    if (curBuildVersionInfo.FileVersion != newBuildVersionInfo.FileVersion 
+                        || curBuildVersionInfo.ProductVersion != newBuildVersionInfo.ProductVersion)
                     {
 
                         MyService.Stop(AppConfig.ServiceName);
