@@ -23,15 +23,15 @@ namespace ProgramUpdater
                 Console.WriteLine("Запущена проверка обновлений");
 
 
-                if (Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\update"))
+                if (Directory.Exists(Directory.GetCurrentDirectory() + "\\update"))
                 {
                     Logger.Info("Удаляю старую временную папку");
                     Console.WriteLine("Удаляю старую временную папку");
-                    Directory.Delete(Directory.GetCurrentDirectory().ToString() + "\\update", true);
+                    Directory.Delete(Directory.GetCurrentDirectory() + "\\update", true);
                 }
                 Logger.Info("Создаю временную папку");
                 Console.WriteLine("Создаю временную папку");
-                Directory.CreateDirectory(Directory.GetCurrentDirectory().ToString() + "\\update");
+                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\update");
             }
             catch (Exception exc)
             {
@@ -52,7 +52,7 @@ namespace ProgramUpdater
                     Console.WriteLine("Скачиваю архив с репозитория");
                     using (WebClient client = new WebClient())
                     {
-                        client.DownloadFile(new Uri(AppConfig.ReleaseUrl), Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ProgramName + ".zip");
+                        client.DownloadFile(new Uri(AppConfig.ReleaseUrl), Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ProgramName + ".zip");
                     }
                 }
                 catch (Exception exc)
@@ -73,7 +73,7 @@ namespace ProgramUpdater
                 {
                     Logger.Info("Распаковываю архив");
                     Console.WriteLine("Распаковываю архив");
-                    ZipFile.ExtractToDirectory(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ProgramName + ".zip", Directory.GetCurrentDirectory().ToString()+ "\\update\\");
+                    ZipFile.ExtractToDirectory(Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ProgramName + ".zip", Directory.GetCurrentDirectory()+ "\\update\\");
                 }
                 catch (Exception exc)
                 {
@@ -94,8 +94,8 @@ namespace ProgramUpdater
                     Logger.Info("Проверка текущей версии ПО со скаченной в архиве ");
                     Console.WriteLine("Проверка текущей версии ПО со скаченной в архиве ");
 
-                    var myVersionInfoToArchive = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\update\\"+ AppConfig.ProgramName + "-main\\" + AppConfig.ProgramName + ".exe");
-                    var myVersionInfoToCurrent = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\" + AppConfig.ProgramName + ".exe");
+                    var myVersionInfoToArchive = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + "\\update\\"+ AppConfig.ProgramName + "-main\\" + AppConfig.ProgramName + ".exe");
+                    var myVersionInfoToCurrent = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + "\\" + AppConfig.ProgramName + ".exe");
 
                     Logger.Info("Продукт: Текущая версия сборки - " + myVersionInfoToCurrent.ProductVersion + " / Версия сборки из архива - " + myVersionInfoToArchive.ProductVersion);
                     Logger.Info("Файл: Текущая версия сборки - " + myVersionInfoToCurrent.FileVersion + " / Версия сборки из архива - " + myVersionInfoToArchive.FileVersion);
@@ -123,7 +123,7 @@ namespace ProgramUpdater
 
                         if (!error)
                         {
-                            string [] files = Directory.GetFiles(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ProgramName + "-main\\");
+                            string [] files = Directory.GetFiles(Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ProgramName + "-main\\");
 
                             foreach (string file in files)
                             {
@@ -133,7 +133,7 @@ namespace ProgramUpdater
                                 {
                                     try
                                     {
-                                        fileInfo.CopyTo(Directory.GetCurrentDirectory().ToString() + "\\" + fileInfo.Name, true);
+                                        fileInfo.CopyTo(Directory.GetCurrentDirectory() + "\\" + fileInfo.Name, true);
                                         Logger.Info("Перезаписываю файл: " + fileInfo.Name);
                                         Console.WriteLine("Перезаписываю файл: " + fileInfo.Name);
                                     }
@@ -148,7 +148,7 @@ namespace ProgramUpdater
 
                             if (!error)
                             {
-                                Process.Start(Directory.GetCurrentDirectory().ToString() + "\\" + AppConfig.ProgramName + ".exe");
+                                Process.Start(Directory.GetCurrentDirectory() + "\\" + AppConfig.ProgramName + ".exe");
                             }
                         }
 
@@ -165,7 +165,7 @@ namespace ProgramUpdater
 
             try
             {
-                Directory.Delete(Directory.GetCurrentDirectory().ToString() + "\\update", true);
+                Directory.Delete(Directory.GetCurrentDirectory() + "\\update", true);
             }
             catch (Exception exc)
             {

@@ -21,16 +21,16 @@ namespace ServicesUpdater
         }
         private static void Wright(string LogText, string param)
         {
-            string filePath = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
+            string filePath = Directory.GetCurrentDirectory() + "\\Logs\\Updater-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
             try
             {
-                if (!Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\Logs"))
+                if (!Directory.Exists(Directory.GetCurrentDirectory() + "\\Logs"))
                 {
-                    Directory.CreateDirectory(Directory.GetCurrentDirectory().ToString() + "\\Logs");
+                    Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\Logs");
                 }
                 if (param == "Error")
                 {
-                    string errorFilePath = Directory.GetCurrentDirectory().ToString() + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
+                    string errorFilePath = Directory.GetCurrentDirectory() + "\\Logs\\Updater-Erorr-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
                     using (StreamWriter sw = new StreamWriter(errorFilePath, true, System.Text.Encoding.Default))
                     {
                         sw.WriteLine(LogText);

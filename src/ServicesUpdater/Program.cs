@@ -23,15 +23,15 @@ namespace ServicesUpdater
             {
                 Logger.Info("Запущена проверка обновлений");
                 Console.WriteLine("Запущена проверка обновлений");
-                if (Directory.Exists(Directory.GetCurrentDirectory().ToString() + "\\update"))
+                if (Directory.Exists(Directory.GetCurrentDirectory() + "\\update"))
                 {
                     Logger.Info("Удаляю старую временную папку");
                     Console.WriteLine("Удаляю старую временную папку");
-                    Directory.Delete(Directory.GetCurrentDirectory().ToString() + "\\update", true);
+                    Directory.Delete(Directory.GetCurrentDirectory() + "\\update", true);
                 }
                 Logger.Info("Создаю временную папку");
                 Console.WriteLine("Создаю временную папку");
-                Directory.CreateDirectory(Directory.GetCurrentDirectory().ToString() + "\\update");
+                Directory.CreateDirectory(Directory.GetCurrentDirectory() + "\\update");
             }
             catch(Exception ex)
             {
@@ -50,7 +50,7 @@ namespace ServicesUpdater
                 Console.WriteLine("Скачиваю архив с репозитория");
                      using (WebClient webClient = new WebClient())
                      {
-                        webClient.DownloadFile(new Uri(AppConfig.ReleaseUrl), Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName + ".zip");
+                        webClient.DownloadFile(new Uri(AppConfig.ReleaseUrl), Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ServiceName + ".zip");
                      }
              }
                 catch(Exception ex)
@@ -66,7 +66,7 @@ namespace ServicesUpdater
                 {
                     Logger.Info("Распаковываю архив");
                     Console.WriteLine("Распаковываю архив");
-                    ZipFile.ExtractToDirectory(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName + ".zip", Directory.GetCurrentDirectory().ToString() + "\\update\\");
+                    ZipFile.ExtractToDirectory(Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ServiceName + ".zip", Directory.GetCurrentDirectory() + "\\update\\");
 
                 }
                 catch(Exception ex)
@@ -82,8 +82,8 @@ namespace ServicesUpdater
                 {
                     Logger.Info("Проверка текущей версии ПО со скаченной в архиве ");
                     Console.WriteLine("Проверка текущей версии ПО со скаченной в архиве ");
-                    var newBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName +"-main\\"+ AppConfig.ServiceName + ".exe");
-                    var curBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory().ToString() + "\\"+ AppConfig.ServiceName + ".exe");
+                    var newBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ServiceName +"-main\\"+ AppConfig.ServiceName + ".exe");
+                    var curBuildVersionInfo = FileVersionInfo.GetVersionInfo(Directory.GetCurrentDirectory() + "\\"+ AppConfig.ServiceName + ".exe");
 
 
 
@@ -100,7 +100,7 @@ namespace ServicesUpdater
                         Thread.Sleep(10000);
                         if (!error)
                         {
-                            string[] sourcefiles = Directory.GetFiles(Directory.GetCurrentDirectory().ToString() + "\\update\\" + AppConfig.ServiceName + "-main\\");
+                            string[] sourcefiles = Directory.GetFiles(Directory.GetCurrentDirectory() + "\\update\\" + AppConfig.ServiceName + "-main\\");
 
                             foreach (string sourcefile in sourcefiles)
                             {
@@ -110,7 +110,7 @@ namespace ServicesUpdater
                                 {
                                     try
                                     {
-                                        fileInfo.CopyTo(Directory.GetCurrentDirectory().ToString() + "\\" + fileInfo.Name, true);
+                                        fileInfo.CopyTo(Directory.GetCurrentDirectory() + "\\" + fileInfo.Name, true);
 
                                         Logger.Info("Перезаписываю файл: " + fileInfo.Name);
                                         Console.WriteLine("Перезаписываю файл: " + fileInfo.Name);
@@ -141,7 +141,7 @@ namespace ServicesUpdater
             }
             try
             {
-                Directory.Delete(Directory.GetCurrentDirectory().ToString() + "\\update", true);
+                Directory.Delete(Directory.GetCurrentDirectory() + "\\update", true);
 
             }
             catch (Exception ex)
